@@ -45,14 +45,14 @@ namespace NationalInstruments.VeriStand.Internal
 		None = 0,
 
 		// Specified folder (named) is a common folder in the user's Documents space
-		CommonDocuments = 1,
+		Documents = 1,
 		// Specified folder (named) is in the CSIDL_APPDATA folder for the user
-		ApplicationData = 2,
+		AppData = 2,
 		// Specified folder (named) is the VeriStand Settings folder in the user's
 		// CSIDL_APPDATA folder
 		VeriStand = 4,
 
 		// Multiple Options
-		All = CommonDocuments | ApplicationData | VeriStand
+		All = Documents | AppData | VeriStand
 	}
 }
