@@ -32,7 +32,7 @@ namespace NationalInstruments.VeriStand.Internal
         [DllImport("shell32.dll", SetLastError = true)]
         private static extern IntPtr CommandLineToArgvW([MarshalAs(UnmanagedType.LPWStr)] string lpCmdLine, out int pNumArgs);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32")]
         private static extern IntPtr LocalFree(IntPtr hMem);
     }
 }
