@@ -26,13 +26,13 @@ namespace NationalInstruments.VeriStand.Internal
         [DllImport(_library)]
         public static extern void Finalize(int status);
 
-        [DllImport(_library, CharSet = CharSet.Ansi)]
+        [DllImport(_library)]
         public static extern int Checkout(string name, short major, short minor, int vp, out int vpSent);
 
-        [DllImport(_library, CharSet = CharSet.Ansi)]
+        [DllImport(_library)]
         public static extern void Checkin(string name, short major, short minor);
 
-        [DllImport(_library, CharSet = CharSet.Ansi)]
+        [DllImport(_library)]
         public static extern LicenseStatus StartLicensingWizard(string password, short major, short minor, string productName, out int vpSent, int vp);
 
         /// <summary>

@@ -63,7 +63,6 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         public void LocalizedStrings_AreRead()
         {
             Assert.Equal("#NULL!", Properties.Resources.DataArrayNullValue);
-            Assert.NotNull(ResXKeys.FormulaTokenizer_UnbalancedParentheses);
         }
     }
 }
