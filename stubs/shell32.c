@@ -68,12 +68,16 @@ gunichar2 **CommandLineToArgvW(const gunichar2 *line, int *count)
                 if (*line != '"')
                     for (; backslashes > 0; backslashes--)
                         *out++ = '\\';
-                for (; backslashes > 1; backslashes -= 2)
-                    *out++ = '\\';
-                if (backslashes == 1)
+                else
                 {
-                    *out++ = '"';
-                    line++;
+                    for (; backslashes > 1; backslashes -= 2)
+                        *out++ = '\\';
+                    /* An odd count escapes the quote; an even one leaves it to group below. */
+                    if (backslashes == 1)
+                    {
+                        *out++ = '"';
+                        line++;
+                    }
                 }
             }
             else if (*line == '"')
