@@ -116,8 +116,7 @@ namespace NationalInstruments.VeriStand.Internal
                     // Add a directory separator to the end of these paths to make it easier to read as symbollic file paths
                     _specialPathMappings.Add(SpecialDirectories.Documents, CommmonDocuments + Path.DirectorySeparatorChar);
                     _specialPathMappings.Add(SpecialDirectories.AppData, CommonApplicationData + Path.DirectorySeparatorChar);
-                    // The installation entry gets no trailing separator, unlike the two above.
-                    _specialPathMappings.Add(SpecialDirectories.VeriStand, InstallationDirectory);
+                    _specialPathMappings.Add(SpecialDirectories.VeriStand, InstallationDirectory + Path.DirectorySeparatorChar);
                 }
                 // Return a Copy
                 return new Dictionary<SpecialDirectories, string>(_specialPathMappings);
@@ -361,7 +360,7 @@ namespace NationalInstruments.VeriStand.Internal
         private static string Buffer2String(byte[] buffer)
         {
             int i;
-            for (i = 0; i <= buffer.Length; i += 2)
+            for (i = 0; i < buffer.Length; i += 2)
             {
                 // A pair of zero bytes at an even offset is the terminator, so the check stays
                 // aligned to whole characters.

@@ -24,12 +24,11 @@ namespace NationalInstruments.VeriStand.Internal
             while (formula.Length > 0)
             {
                 charsRead = 1;
-                // Only the digits after the first character are read, so "0.04" becomes "0", ".",
-                // "04". Char.IsDigit never matches ',', so the replacement inside the loop never
-                // runs.
+                // A number's digits and decimal separator are one token; a decimal comma becomes
+                // '.', so "0,04" gives "0.04".
                 if (Char.IsDigit(formula, 0))
                 {
-                    while (charsRead < formula.Length && Char.IsDigit(formula, charsRead))
+                    while (charsRead < formula.Length && (Char.IsDigit(formula, charsRead) || formula[charsRead] == '.' || formula[charsRead] == ','))
                     {
                         if (formula[charsRead] == ',')
                             formula = formula.Remove(charsRead, 1).Insert(charsRead, ".");
@@ -69,7 +68,7 @@ namespace NationalInstruments.VeriStand.Internal
                         formula = formula.Substring(1);
                         continue;
                     }
-                    else if (formula.StartsWith("tan(") || formula.StartsWith("cos(") || formula.StartsWith("sin(") || formula.StartsWith("int(") || formula.StartsWith("abs(") || formula.StartsWith("exp("))
+                    else if (formula.StartsWith("tan(") || formula.StartsWith("cos(") || formula.StartsWith("sin(") || formula.StartsWith("int(") || formula.StartsWith("abs(") || formula.StartsWith("exp(") || formula.StartsWith("log("))
                     {
                         // The token includes the '(' of the function, such as "sin(", so it also
                         // counts as an opened parenthesis.

@@ -71,13 +71,13 @@ namespace NationalInstruments.VeriStand.Internal
             #endregion
         }
   
-        // Inserts 'item' into 'list' with filenames in alphabetical order.
+        // Inserts 'item' into 'list' with filenames in natural order.
         private static int InsertIntoSortedStringList(List<string> list, string item)
         {
-            // Linear insertion keeps the list ordered by a case-insensitive invariant comparison
-            // of the full URI, which is text order, not version order.
+            // Linear insertion keeps the list in natural order of the full URI, so "2.0.0.0.xml"
+            // comes before "10.0.0.0.xml", which is version order.
             int i = 0;
-            while (i < list.Count && string.Compare(list[i], item, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.CompareOptions.IgnoreCase) < 0)
+            while (i < list.Count && SafeNativeMethods.StrCmpLogicalW(list[i], item) < 0)
                 i++;
             list.Insert(i, item);
             return i;

@@ -98,6 +98,9 @@ namespace NationalInstruments.VeriStand.Internal.Tests
             Assert.Equal("<VeriStand>:" + Path.DirectorySeparatorChar + Path.Combine("bin", "x.dll"), symbolic);
             Assert.True(DirectoryUtilities.TryGetFullPath(symbolic, null, out fullPath));
             Assert.Equal(binary, fullPath);
+
+            string sibling = Path.Combine(_root, "Install Extra", "x.dll");
+            Assert.Equal(sibling, DirectoryUtilities.GetSymbolicPath(sibling, null, SpecialDirectories.All));
         }
 
         [Fact]

@@ -7,8 +7,10 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         [Fact]
         public void TokenizeFormula_SplitsChannelsFunctionsAndNumbers()
         {
-            Assert.Equal(new[] { "(", "[Boost Voltage]", "-", "12", ".", "2", ")", "/", "sqrt(", "[ai0]", ")" },
-                FormulaUtilities.TokenizeFormula("([Boost Voltage]-12.2)/sqrt([ai0])"));
+            Assert.Equal(new[] { "(", "[Boost Voltage]", "-", "12.2", ")", "/", "sqrt(", "[ai0]", ")", "*", "0.04" },
+                FormulaUtilities.TokenizeFormula("([Boost Voltage]-12.2)/sqrt([ai0])*0,04"));
+            Assert.Equal(new[] { "[CDAQ/ai3]", "-", "log(", "-", "[CDAQ/ai2]", ".", "10", ")", "+", "[gs]", "-", "0.04" },
+                FormulaUtilities.TokenizeFormula("[CDAQ/ai3]-log(-[CDAQ/ai2],10)+[gs]-0.04"));
         }
 
         [Fact]

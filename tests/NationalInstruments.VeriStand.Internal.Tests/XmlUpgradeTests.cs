@@ -48,6 +48,16 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         }
 
         [Fact]
+        public void TransformFiles_ListsAssemblyStylesheetsInVersionOrder()
+        {
+            var assembly = typeof(XmlUpgradeTests).Assembly;
+            var files = new TransformFiles(assembly, "xslt");
+            string pack = "pack://application:,,,/" + assembly.FullName + ";component/xslt/";
+            Assert.Equal(new[] { pack + "2.0.0.0.xml", pack + "10.0.0.0.xml" }, files.FilePaths);
+            Assert.Equal(new[] { "2.0.0.0", "10.0.0.0" }, Array.ConvertAll(files.Versions, v => v.ToString()));
+        }
+
+        [Fact]
         public void MutateXMLToCurrentVersion_AppliesStylesheetsInVersionOrderWithBackup()
         {
             WriteStylesheet("2.0.0.0.xml", 2, "b");
