@@ -27,9 +27,8 @@ namespace NationalInstruments.VeriStand.Internal
                 // Development machines use a fixed folder instead of asking the shell.
                 if (VeriStand.Registry.WindowsRegistry.IsDevMachine)
                     return Directories.DevCommonDocs;
-                // Room for 256 UTF-16 characters, which covers the shell's 260-character limit
-                // only when the path is under 256.
-                byte[] buffer = new byte[512];
+                // Room for 260 UTF-16 characters, the shell's limit with its terminator.
+                byte[] buffer = new byte[520];
                 GetCommonDocument(buffer);
                 // Example: "C:\Users\Public\Documents" gives "C:\Users\Public\Documents\National
                 // Instruments\" plus the version folder name.
@@ -44,7 +43,7 @@ namespace NationalInstruments.VeriStand.Internal
                 if (VeriStand.Registry.WindowsRegistry.IsDevMachine)
                     return Directories.DevAppData;
 
-                byte[] buffer = new byte[512];
+                byte[] buffer = new byte[520];
                 GetAppData(buffer);
                 return Buffer2String(buffer) + "\\National Instruments\\" + VersionInformation.VersionFolderName;
             }

@@ -59,12 +59,14 @@ namespace NationalInstruments.VeriStand.Internal
                     if (formula.StartsWith("("))
                         parens++;
                     else if (formula.StartsWith(")"))
-                        parens--;
+                    {
+                        if (--parens < 0)
+                            throw new FormulaTokenizerException(ResXKeys.FormulaTokenizer_UnbalancedParentheses);
+                    }
                     else if (formula.StartsWith(","))
                     {
-                        // A bare comma becomes a "." token, so "log(-[x],10)" style arguments are
-                        // not kept as commas.
-                        tokens.Add(".");
+                        // A bare comma separates function arguments, as in "log(-[x],10)".
+                        tokens.Add(",");
                         formula = formula.Substring(1);
                         continue;
                     }
@@ -90,8 +92,6 @@ namespace NationalInstruments.VeriStand.Internal
                 formula = formula.Substring(charsRead);
             }
 
-            // The count is checked only at the end, so ")(" passes even though it closes before it
-            // opens.
             if (parens != 0)
                 throw new FormulaTokenizerException(ResXKeys.FormulaTokenizer_UnbalancedParentheses);
 

@@ -62,6 +62,19 @@ namespace NationalInstruments.VeriStand.Internal.Tests
             Assert.Equal(_root, DirectoryUtilities.CommonApplicationData);
             DirectoryUtilities.CommonApplicationData = null;
             Assert.Equal(_appData, DirectoryUtilities.CommonApplicationData);
+
+            // The shell's longest folder path, 259 characters and a terminator.
+            string longPublic = Path.Combine(_root, new string('p', 247 - _root.Length));
+            Environment.SetEnvironmentVariable("PUBLIC", longPublic);
+            try
+            {
+                Assert.Equal(258, Path.Combine(longPublic, "Documents").Length);
+                Assert.Equal(Path.Combine(longPublic, "Documents") + @"\National Instruments\VeriStand 2020", DirectoryUtilities.CommmonDocuments);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PUBLIC", Path.Combine(_root, "Public"));
+            }
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         {
             Assert.Equal(new[] { "(", "[Boost Voltage]", "-", "12.2", ")", "/", "sqrt(", "[ai0]", ")", "*", "0.04" },
                 FormulaUtilities.TokenizeFormula("([Boost Voltage]-12.2)/sqrt([ai0])*0,04"));
-            Assert.Equal(new[] { "[CDAQ/ai3]", "-", "log(", "-", "[CDAQ/ai2]", ".", "10", ")", "+", "[gs]", "-", "0.04" },
+            Assert.Equal(new[] { "[CDAQ/ai3]", "-", "log(", "-", "[CDAQ/ai2]", ",", "10", ")", "+", "[gs]", "-", "0.04" },
                 FormulaUtilities.TokenizeFormula("[CDAQ/ai3]-log(-[CDAQ/ai2],10)+[gs]-0.04"));
         }
 
@@ -24,6 +24,8 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         public void TokenizeFormula_UnbalancedParentheses_Throws()
         {
             var ex = Assert.Throws<FormulaTokenizerException>(() => FormulaUtilities.TokenizeFormula("sin([ai0]"));
+            Assert.Equal(ResXKeys.FormulaTokenizer_UnbalancedParentheses, ex.Message);
+            ex = Assert.Throws<FormulaTokenizerException>(() => FormulaUtilities.TokenizeFormula(")([ai0]"));
             Assert.Equal(ResXKeys.FormulaTokenizer_UnbalancedParentheses, ex.Message);
         }
 
