@@ -65,11 +65,12 @@ namespace NationalInstruments.VeriStand.Internal.Tests
 
             // The shell's longest folder path, 259 characters and a terminator.
             string longPublic = Path.Combine(_root, new string('p', 247 - _root.Length));
+            string longDocuments = Path.Combine(longPublic, "Documents");
             Environment.SetEnvironmentVariable("PUBLIC", longPublic);
             try
             {
-                Assert.Equal(258, Path.Combine(longPublic, "Documents").Length);
-                Assert.Equal(Path.Combine(longPublic, "Documents") + @"\National Instruments\VeriStand 2020", DirectoryUtilities.CommmonDocuments);
+                Assert.Equal(258, longDocuments.Length);
+                Assert.Equal(longDocuments + @"\National Instruments\VeriStand 2020", DirectoryUtilities.CommmonDocuments);
             }
             finally
             {
