@@ -31,11 +31,13 @@ namespace NationalInstruments.VeriStand.Internal
             set
             {
                 // Any open writer is closed before a new one is opened, so toggling true twice
-                // starts a fresh file each time.
-                _redirectToFile = value;
+                // starts a fresh file each time. The flag is set only once the file is open, so a
+                // log that cannot be opened leaves printing on the console.
+                _redirectToFile = false;
                 UnInitialize();                
                 if (value)
                     Initialize();
+                _redirectToFile = value;
             }
         }
 

@@ -17,8 +17,8 @@ namespace NationalInstruments.VeriStand.Internal
             if (!file.Exists)
                 return String.Empty;
 
-            var stream = file.OpenRead();
             StringBuilder buffer = new StringBuilder();
+            using (var stream = file.OpenRead())
             using (MD5 md5Hasher = MD5.Create())
             {
                 byte[] data = md5Hasher.ComputeHash(stream);

@@ -46,7 +46,7 @@ namespace NationalInstruments.VeriStand.Internal
                         {
                             // The pack URI lets XslTransformer load the stylesheet through its
                             // pack resolver instead of from disk.
-                            string uri = string.Format("pack://application:,,,/{0};component/{1}", assembly.FullName, file);
+                            string uri = string.Format("pack://application:,,,/{0};component/{1}", assembly.GetName().Name, file);
                             // The version goes in at the same index as its URI, so the two lists
                             // stay parallel as they grow.
                             int i = InsertIntoSortedStringList(filePaths, uri);

@@ -53,8 +53,16 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         public void Debugging_RedirectToFile_WritesPrintedLine()
         {
             string logFile = Path.GetTempPath() + "\\VeriStand_Debug_2020_curr.txt";
+            string oldLog = Path.GetTempPath() + "\\VeriStand_Debug_2020.txt";
             Debugging.RedirectToFile = true;
             Debugging.Print2Screen("engine started");
+
+            // A folder in the old log's place stops the current log from being moved aside.
+            File.Delete(oldLog);
+            Directory.CreateDirectory(oldLog);
+            Assert.ThrowsAny<IOException>(() => Debugging.RedirectToFile = true);
+            Directory.Delete(oldLog);
+            Debugging.Print2Screen("after the failed open");
             Debugging.RedirectToFile = false;
             Assert.EndsWith("\tengine started", File.ReadAllText(logFile).TrimEnd());
         }

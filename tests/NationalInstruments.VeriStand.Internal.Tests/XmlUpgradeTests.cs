@@ -52,7 +52,7 @@ namespace NationalInstruments.VeriStand.Internal.Tests
         {
             var assembly = typeof(XmlUpgradeTests).Assembly;
             var files = new TransformFiles(assembly, "xslt");
-            string pack = "pack://application:,,,/" + assembly.FullName + ";component/xslt/";
+            string pack = "pack://application:,,,/" + assembly.GetName().Name + ";component/xslt/";
             Assert.Equal(new[] { pack + "2.0.0.0.xml", pack + "10.0.0.0.xml" }, files.FilePaths);
             Assert.Equal(new[] { "2.0.0.0", "10.0.0.0" }, Array.ConvertAll(files.Versions, v => v.ToString()));
         }
