@@ -340,7 +340,7 @@ namespace NationalInstruments.VeriStand.Internal
             fixed (byte* pBuffer = buffer)
             {
                 // 0x00002e is the constant for CSIDL_COMMON_DOCUMENTS
-                SHGetFolderPathW(0, 0x00002e, 0, 0, (byte*)pBuffer);
+                SHGetFolderPathW(0, 0x00002e, 0, 0, pBuffer);
             }
         }
 
@@ -349,7 +349,7 @@ namespace NationalInstruments.VeriStand.Internal
             fixed (byte* pBuffer = buffer)
             {
                 // 0x000023 is the constant for CSIDL_COMMON_APPDATA
-                SHGetFolderPathW(0, 0x00023, 0, 0, (byte*)pBuffer);
+                SHGetFolderPathW(0, 0x00023, 0, 0, pBuffer);
             }
         }
 
