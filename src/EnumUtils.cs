@@ -32,14 +32,12 @@ namespace NationalInstruments.VeriStand.Internal
         /// </summary>
         public static object EnumValueOf(string value, Type enumType)
         {
-            Type tmp = enumType;
-
             // The comparison ignores case and works for both descriptions and plain member names;
             // the first matching member wins when descriptions repeat.
-            foreach (string name in Enum.GetNames(tmp))
+            foreach (string name in Enum.GetNames(enumType))
             {
-                if (StringValueOf((Enum)Enum.Parse(tmp, name)).Equals(value, StringComparison.InvariantCultureIgnoreCase))
-                    return Enum.Parse(tmp, name);
+                if (StringValueOf((Enum)Enum.Parse(enumType, name)).Equals(value, StringComparison.InvariantCultureIgnoreCase))
+                    return Enum.Parse(enumType, name);
             }
             throw new Exception("The requested string is not a description of the specified enum");
         }
