@@ -162,12 +162,12 @@ namespace NationalInstruments.VeriStand.Internal
                 // Try getting absolute paths
                 // The enum is hardcoded to 4 entries so just loop over it.
                 // Start at 1 because that's None and not a special location
-                int currentDirector;
+                int directoryFlag;
                 // Walks the single-bit values 1, 2, 4, ... and stops at the first one the enum
                 // does not define.
-                for (currentDirector = 1; Enum.IsDefined(typeof (SpecialDirectories), currentDirector); currentDirector <<=1)
+                for (directoryFlag = 1; Enum.IsDefined(typeof (SpecialDirectories), directoryFlag); directoryFlag <<=1)
                 {
-                    SpecialDirectories directory = (SpecialDirectories) currentDirector;
+                    SpecialDirectories directory = (SpecialDirectories) directoryFlag;
                     string placeholder = GetPlaceholder(directory);
                     // The comparison is case-sensitive and culture-sensitive, so the placeholder
                     // must match exactly.
@@ -236,10 +236,10 @@ namespace NationalInstruments.VeriStand.Internal
                 SpecialDirectories foundDirectory = SpecialDirectories.None;
                 var symbolicPath = path;
 
-                int currentDirector;
-                for (currentDirector = 1; Enum.IsDefined(typeof(SpecialDirectories), currentDirector); currentDirector <<= 1)
+                int directoryFlag;
+                for (directoryFlag = 1; Enum.IsDefined(typeof(SpecialDirectories), directoryFlag); directoryFlag <<= 1)
                 {
-                    var directory = (SpecialDirectories) currentDirector;
+                    var directory = (SpecialDirectories) directoryFlag;
                     // Only flags set in relativeTo are tried, so callers can limit which
                     // placeholders appear.
                     if ((directory & relativeTo) == directory)
