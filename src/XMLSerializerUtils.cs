@@ -11,11 +11,11 @@ namespace NationalInstruments.VeriStand.Internal
     /// <summary>
     /// One XmlSerializer per type parameter, shared by every instance and held in a static field.
     /// </summary>
-    class XMLSerializerUtils<Type> where Type : class 
+    class XMLSerializerUtils<T> where T : class 
     {
         class PackXmlUrlResolver : XmlUrlResolver
         {
-            public override object GetEntity(Uri absoluteUri, string role, System.Type ofObjectToReturn)
+            public override object GetEntity(Uri absoluteUri, string role, Type ofObjectToReturn)
             {
                 if (absoluteUri.Scheme == "pack")
                 {
@@ -30,7 +30,7 @@ namespace NationalInstruments.VeriStand.Internal
         /// Creating an XmlSerializer is costly, so it is built once per type; the locks below keep
         /// its use to one thread at a time.
         /// </summary>
-        private static XmlSerializer _serializer  = new XmlSerializer(typeof(Type));
+        private static XmlSerializer _serializer  = new XmlSerializer(typeof(T));
 
         static XMLSerializerUtils()
         {
@@ -40,7 +40,7 @@ namespace NationalInstruments.VeriStand.Internal
         /// <summary>
         /// Catches every exception and returns false with the exception text in error.
         /// </summary>
-        public virtual bool SerializeTo(string filePath, Type node, out string error)
+        public virtual bool SerializeTo(string filePath, T node, out string error)
         {
             error = string.Empty;
             try
@@ -55,7 +55,7 @@ namespace NationalInstruments.VeriStand.Internal
             return true;
         }
 
-        public virtual void SerializeTo(string filePath, Type node)
+        public virtual void SerializeTo(string filePath, T node)
         {
             FileInfo info = new FileInfo(filePath);
             // FileMode.Create truncates an existing file, so a failed write leaves it partly
@@ -83,7 +83,7 @@ namespace NationalInstruments.VeriStand.Internal
         }
 
         public bool DeserializeFrom(string filePath, string schemaPath, string versionTag, XMLVersionInfo[] xslMutationVersions,
-            string[] xslFiles, out bool mutated, out Type result, out string error)
+            string[] xslFiles, out bool mutated, out T result, out string error)
         {
             return DeserializeFrom(filePath, schemaPath, versionTag, xslMutationVersions, xslFiles, out mutated, true,
                 out result, out error);
@@ -96,7 +96,7 @@ namespace NationalInstruments.VeriStand.Internal
         /// the in-memory result changes.
         /// </summary>
         public bool DeserializeFrom(string filePath, string schemaPath, string versionTag, XMLVersionInfo[] xslMutationVersions, 
-            string[] xslFiles, out bool mutated, bool createBackup, out Type result, out string error)
+            string[] xslFiles, out bool mutated, bool createBackup, out T result, out string error)
         {
             result = null;
             error = string.Empty;
@@ -139,7 +139,7 @@ namespace NationalInstruments.VeriStand.Internal
                         {
                             // "as" gives null, with no error, when the root deserializes to
                             // another type.
-                            result = _serializer.Deserialize(reader) as Type;
+                            result = _serializer.Deserialize(reader) as T;
                         }
                     }
                 }
